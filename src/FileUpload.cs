@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 
 namespace WinApp
@@ -22,8 +23,8 @@ namespace WinApp
         public string SubDirName = "";
 
         private string _path = "";
-        private string _uploadUrl = "http://203.0.113.10/upload-server/UploadFile.aspx";
-        private string _combineUrl = "http://203.0.113.10/upload-server/CombineFile.aspx";
+        private string _uploadUrl = ConfigurationManager.AppSettings["UploadUrl"] ?? "http://203.0.113.10/upload-server/UploadFile.aspx";
+        private string _combineUrl = ConfigurationManager.AppSettings["CombineUrl"] ?? "http://203.0.113.10/upload-server/CombineFile.aspx";
 
         public int Progress = 0;
 
