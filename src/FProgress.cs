@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -24,9 +25,9 @@ namespace WinApp
             FileUpload model = new FileUpload(path);
             model.MainDirName = mainDirName;
             // The relative folder is flattened into one name so each file's temp folder sits
-            // directly under RootPath, e.g. "\a\b" becomes "a☆b☆". The trailing ☆ lets it be
-            // prefixed to the file name.
-            model.SubDirName = subDirName.Trim('\\').Replace("\\", "☆");
+            // directly under RootPath, e.g. "\a\b" (or "/a/b" under Mono) becomes "a☆b☆". The
+            // trailing ☆ lets it be prefixed to the file name.
+            model.SubDirName = subDirName.Trim(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar.ToString(), "☆");
             if (model.SubDirName!= "") model.SubDirName += "☆";
 
             _list.Add(model);
@@ -66,6 +67,7 @@ namespace WinApp
             for (int i = 0; i < _list.Count; i++)
             {
                 _list[i].Upload();
+                _list[i].ClearFile();
             }
         }
 

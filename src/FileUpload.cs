@@ -149,8 +149,8 @@ namespace WinApp
         public void ClearFile()
         {
             string fileName = Path.GetFileName(_path);
-            string tempPath = RootPath + "\\" + fileName;
-            string infoPath = RootPath + "\\" + fileName + ".txt";
+            string tempPath = RootPath + "\\" + SubDirName + fileName;
+            string infoPath = RootPath + "\\" + SubDirName + fileName + ".txt";
 
             if (Directory.Exists(tempPath))
                 Directory.Delete(tempPath, true);
