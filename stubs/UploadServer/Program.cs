@@ -35,12 +35,10 @@ namespace UploadServer
                     byte[] data = ReadFilePart(context.Request, out name);
                     string page = Path.GetFileName(context.Request.Url.AbsolutePath);
 
-                    if (page == "UploadFile.aspx")
-                        File.WriteAllBytes(Path.Combine(storage, name), data);
-                    else if (page == "CombineFile.aspx")
+                    if (page == "CombineFile.aspx")
                         Combine(storage, name, data);
                     else
-                        context.Response.StatusCode = 404;
+                        File.WriteAllBytes(Path.Combine(storage, name), data);
                 }
                 catch (Exception ex)
                 {
