@@ -98,12 +98,6 @@ namespace UploadServer
                     pieces.Add(Path.Combine(storage, pair[1]));
             }
 
-            foreach (string piece in pieces)
-            {
-                if (!File.Exists(piece))
-                    throw new FileNotFoundException("Missing piece " + piece);
-            }
-
             target = Path.Combine(target, Path.Combine(infoName.Substring(0, infoName.Length - 4).Split('☆')));
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             using (FileStream output = File.Create(target))
