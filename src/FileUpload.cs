@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Net;
+using System.Text;
 
 namespace WinApp
 {
@@ -52,7 +54,7 @@ namespace WinApp
 
             List<string> fileList = new List<string>();
 
-            using (FileStream fs = File.Open(_path, FileMode.Open))
+            using (FileStream fs = File.Open(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 long fileLength = fs.Length;
 
@@ -99,6 +101,7 @@ namespace WinApp
             string infoPath = RootPath + "\\" + SubDirName + fileName + ".txt";
 
             byte[] ret = null;
+            int tries = 0;
 
             using (MyWebClient client = new MyWebClient())
             {
@@ -112,7 +115,7 @@ namespace WinApp
                         string path = tempPath + "\\" + tmpArr[1];
                         ret = client.UploadFile(_uploadUrl, path);
                         // Only an empty response counts as success. Otherwise the same line is
-                        // sent again.
+                        // sent again, 3 times in all, and then the server's answer is thrown.
                         if (ret.Length == 0)
                         {
                             File.Delete(path);
@@ -122,7 +125,10 @@ namespace WinApp
                             Progress = Math.Max((i * 100 / fileList.Length), 1);
 
                             i++;
+                            tries = 0;
                         }
+                        else if (++tries == 3)
+                            throw new WebException(Encoding.UTF8.GetString(ret));
                     }
                     else
                     {
@@ -130,12 +136,15 @@ namespace WinApp
                     }
                 }
 
-                // Sends the info file to the combine page until it answers with an empty response.
+                // Sends the info file to the combine page until it answers with an empty response,
+                // 3 times in all, and then throws the server's answer.
                 while (true)
                 {
                     ret = client.UploadFile(_combineUrl, infoPath);
                     if (ret.Length == 0)
                         break;
+                    if (++tries == 3)
+                        throw new WebException(Encoding.UTF8.GetString(ret));
                 }
 
             }

@@ -1,6 +1,9 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Text;
+using System.Threading;
 using NUnit.Framework;
 
 namespace WinApp.Tests
@@ -19,7 +22,9 @@ namespace WinApp.Tests
             FProgress frm = new FProgress();
             frm.AddFile(path);
 
-            frm.CutFile();
+            // Another program may hold the file open.
+            using (File.OpenRead(path))
+                frm.CutFile();
             Assert.AreEqual(3, Directory.GetFiles(tempPath).Length);
 
             frm.Upload();
@@ -64,6 +69,50 @@ namespace WinApp.Tests
             }
             finally
             {
+                ServerSetup.StartServer();
+            }
+        }
+
+        [TestCase("UploadFile.aspx")]
+        [TestCase("CombineFile.aspx")]
+        [Timeout(10000)]
+        public void UploadThrowsWhenPageKeepsAnsweringText(string page)
+        {
+            FProgress frm = new FProgress();
+            frm.AddFile(WriteFile(Path.Combine(ServerSetup.Temp, "text.bin"), 10));
+            frm.CutFile();
+
+            // In place of the stand-in server: text answers to each post to that page, none to others.
+            ServerSetup.StopServer();
+            string url = ConfigurationManager.AppSettings["UploadUrl"];
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url.Substring(0, url.LastIndexOf('/') + 1));
+            listener.Start();
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        context.Request.InputStream.CopyTo(Stream.Null);
+                        byte[] text = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath.EndsWith(page) ? "錯誤" : "");
+                        context.Response.OutputStream.Write(text, 0, text.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The listener is closed.
+                }
+            });
+            try
+            {
+                Assert.AreEqual("錯誤", Assert.Throws<WebException>(frm.Upload).Message);
+            }
+            finally
+            {
+                listener.Close();
                 ServerSetup.StartServer();
             }
         }
