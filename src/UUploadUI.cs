@@ -55,9 +55,19 @@ namespace WinApp
             folderBrowserDialog1.SelectedPath = "";
             if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
             {
-                // Includes files in every subfolder. An empty folder only warns and shows no
-                // progress window.
-                string[] allFiles = Directory.GetFiles(folderBrowserDialog1.SelectedPath, "*.*", SearchOption.AllDirectories);
+                // Includes files in every subfolder. An empty folder only warns, and one with a
+                // subfolder that may not be read shows the error, and neither shows the progress
+                // window.
+                string[] allFiles;
+                try
+                {
+                    allFiles = Directory.GetFiles(folderBrowserDialog1.SelectedPath, "*.*", SearchOption.AllDirectories);
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    MessageBox.Show(ex.Message, "錯誤訊息", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 
                 if (allFiles.Length != 0)
                 {
