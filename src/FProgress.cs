@@ -132,7 +132,8 @@ namespace WinApp
                 MessageBox.Show(ex.GetBaseException().Message, "錯誤訊息",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-                Close();
+                // The worker thread may not close the form itself.
+                Invoke(new MethodInvoker(Close));
             }
         }
 
@@ -143,8 +144,11 @@ namespace WinApp
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Tells the timer to show the closing message.
-            _mode = -1;
+            // Tells the timer to show the closing message, unless the worker failed.
+            if (e.Error != null)
+                Close();
+            else
+                _mode = -1;
         }
 
         private void timer1_Tick(object sender, EventArgs e)
