@@ -56,8 +56,6 @@ namespace WinApp
 
             using (FileStream fs = File.Open(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                long fileLength = fs.Length;
-
                 // A 250 KB file gives pieces of 100, 100 and 50 KB. An empty file gives none.
                 long bufferSize = 1024 * 100; //100KB
 
