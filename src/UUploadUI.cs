@@ -22,7 +22,7 @@ namespace WinApp
             InitializeComponent();
         }
 
-        private void UFileUpload_Load(object sender, EventArgs e)
+        private void UUploadUI_Load(object sender, EventArgs e)
         {
             // Closing the progress window also closes the hosting form.
             _frm.FormClosed += new FormClosedEventHandler(_frm_FormClosed);
@@ -151,7 +151,7 @@ namespace WinApp
             this.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
             this.Name = "UUploadUI";
             this.Size = new System.Drawing.Size(423, 40);
-            this.Load += new System.EventHandler(this.UFileUpload_Load);
+            this.Load += new System.EventHandler(this.UUploadUI_Load);
             this.ResumeLayout(false);
         }
 
